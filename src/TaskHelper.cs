@@ -32,6 +32,18 @@ namespace WelneLio
             return StartCoroutine(iterator.TakeUntilDestroyed(obj));
         }
 
+        /// <summary>
+        /// The routine's steps while the behaviour lives; it ends at the first step after the
+        /// behaviour is destroyed.
+        /// </summary>
+        public static IEnumerator TakeUntilDestroyed(this IEnumerator routine, MonoBehaviour behaviour)
+        {
+            while (behaviour != null && routine.MoveNext())
+            {
+                yield return routine.Current;
+            }
+        }
+
         public static Task Run(IUpdatable updatable)
         {
             return SingletonBehaviour<TaskHelperBehaviour>.Instance.Run(updatable);
@@ -111,7 +123,7 @@ namespace WelneLio
         public static TaskAwaiter GetAwaiter(this WWW www) =>
             www.ToTask().GetAwaiter();
 
-        public static Task StartCoroutine(IEnumerator coroutine, GameObject checkObject = null)
+        public static Task StartCoroutine(this IEnumerator coroutine, GameObject checkObject = null)
         {
             return StartCoroutine(coroutine, CancellationToken.None, checkObject);
         }

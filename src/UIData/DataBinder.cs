@@ -88,7 +88,7 @@ namespace UIData
             _end = endUpdate;
 
             // Items already in the collection go through the same Add path as later additions, so
-            // they are created and subscribed the same way.
+            // they are created and subscribed the same way, from index 0.
             if (items is INotifyCollectionChanged notify)
             {
                 notify.CollectionChanged += CollectionChanged;
@@ -96,7 +96,7 @@ namespace UIData
 
             if (items.Any())
             {
-                Insert(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, items.ToArray()));
+                Insert(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, items.ToArray(), 0));
             }
         }
 
@@ -168,7 +168,7 @@ namespace UIData
 
         void Remove(NotifyCollectionChangedEventArgs e)
         {
-            int startIndex = e.NewStartingIndex;
+            int startIndex = e.OldStartingIndex;
             int itemCount = e.OldItems.Count;
             _begin?.Invoke();
             // Each removal shifts later entries down, so removing at the same index repeatedly
