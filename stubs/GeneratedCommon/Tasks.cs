@@ -1,5 +1,5 @@
 // A replacement for the maker's common library (GeneratedCommon), written from this library's
-// calls: task and cancellation helpers.
+// calls: task and cancellation helpers, and the application that unhandled exceptions are reported to.
 using System;
 using System.Threading;
 using System.Threading.Tasks;
