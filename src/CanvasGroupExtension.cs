@@ -56,8 +56,8 @@ namespace WelneLio
             });
 
             var task = anim.StartAsync(cts.Token);
-            // The source is cancelled once the animation ends, whatever the outcome.
-            TaskApplicationExtensions.FireAndForget(task.ContinueWith(_ => cts.Cancel(), TaskContinuationOptions.ExecuteSynchronously));
+            // The source is cancelled and disposed once the animation ends, whatever the outcome.
+            TaskApplicationExtensions.FireAndForget(task.ContinueWith(_ => { cts.Cancel(); cts.Dispose(); }, TaskContinuationOptions.ExecuteSynchronously));
 
             return task;
         }

@@ -7,22 +7,25 @@ namespace WelneLio
     public static class ObservableUnityExtensions
     {
         /// <summary>
-        /// Passes only the first value in each Unity frame and drops the rest of that frame. The
-        /// last frame seen is shared by every subscriber of the returned sequence.
+        /// Passes only the first value in each Unity frame and drops the rest of that frame. Each
+        /// subscriber keeps its own last frame.
         /// </summary>
         public static IObservable<T> ThrottleOnSameFrame<T>(this IObservable<T> x)
         {
-            int lastInvokeFrame = int.MinValue;
-
-            return Observable.Create<T>(y => x.Subscribe(arg =>
+            return Observable.Create<T>(y =>
             {
-                int frame = Time.frameCount;
-                if (frame != lastInvokeFrame)
+                int lastInvokeFrame = int.MinValue;
+
+                return x.Subscribe(arg =>
                 {
-                    y.OnNext(arg);
-                    lastInvokeFrame = frame;
-                }
-            }));
+                    int frame = Time.frameCount;
+                    if (frame != lastInvokeFrame)
+                    {
+                        y.OnNext(arg);
+                        lastInvokeFrame = frame;
+                    }
+                });
+            });
         }
     }
 }

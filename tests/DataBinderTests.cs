@@ -62,7 +62,7 @@ public class DataBinderTests
     }
 
     [Fact]
-    public void AddInsertAndRemoveKeepTheContainersAtTheItemsIndexes()
+    public void AddInsertRemoveMoveAndClearKeepTheContainersAtTheItemsIndexes()
     {
         Item a = new(), b = new(), c = new();
         var items = new ObservableCollection<Item>();
@@ -76,6 +76,12 @@ public class DataBinderTests
         Assert.True(removed.Disposed);
         Assert.False(b.Subscribed);
         Assert.Equal(new[] { a, c }, _holder.Select(container => container.Updates.Single().New));
+        items.Move(0, 1);
+        Assert.Equal(new[] { c, a }, _holder.Select(container => container.Updates.Last().New));
+        items.Clear();
+        items.Add(b);
+        Assert.False(a.Subscribed);
+        Assert.Same(b, _holder.Single().Updates.Last().New);
     }
 
     [Fact]

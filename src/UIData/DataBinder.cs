@@ -146,6 +146,17 @@ namespace UIData
                 case NotifyCollectionChangedAction.Replace:
                     Replace(e);
                     break;
+                case NotifyCollectionChangedAction.Move:
+                    Remove(e);
+                    Insert(e);
+                    break;
+                case NotifyCollectionChangedAction.Reset:
+                    // Every container goes, then the items are read again from index 0.
+                    _begin?.Invoke();
+                    while (_disposers.Count > 0) RemoveAt(0);
+                    _end?.Invoke();
+                    if (_items.Any()) Insert(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, _items.ToArray(), 0));
+                    break;
             }
         }
 
@@ -188,23 +199,26 @@ namespace UIData
             _update(default(Item), item, index, null, container);
             _itemsHolder.Insert(container, index);
 
-            var disposable = SubscribePropertyChanged(item, index, container);
+            var disposable = SubscribePropertyChanged(item, container);
             // Inserted at the same index as the container, so disposers stay aligned with the
             // holder.
             _disposers.Insert(index, disposable);
         }
 
-        Action SubscribePropertyChanged(Item item, int index, ItemContainer container)
+        Action SubscribePropertyChanged(Item item, ItemContainer container)
         {
             if (item is INotifyPropertyChanged publisher)
             {
+                // The index is looked up when the property changes, since inserts and removes
+                // before the item move it.
+                Action disposer = null;
                 PropertyChangedEventHandler handler = (sender, arg) =>
                 {
                     var i = (Item)sender;
-                    _update(i, i, index, arg.PropertyName, container);
+                    _update(i, i, _disposers.IndexOf(disposer), arg.PropertyName, container);
                 };
                 publisher.PropertyChanged += handler;
-                return () => publisher.PropertyChanged -= handler;
+                return disposer = () => publisher.PropertyChanged -= handler;
             }
 
             return null;
@@ -241,7 +255,7 @@ namespace UIData
                 {
                     _disposers[index]?.Invoke();
 
-                    var disposer = SubscribePropertyChanged((Item)newItem, index, container);
+                    var disposer = SubscribePropertyChanged((Item)newItem, container);
                     _disposers[index] = disposer;
                 }
             }
