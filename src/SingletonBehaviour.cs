@@ -14,9 +14,9 @@ namespace WelneLio
 
         protected void Awake()
         {
-            if (SingletonBehaviour<T>._instance == null)
+            if (_instance == null)
             {
-                SingletonBehaviour<T>._instance = (T)this;
+                _instance = (T)this;
                 DontDestroyOnLoad(this);
             }
             else
@@ -55,7 +55,7 @@ namespace WelneLio
                 if (object.ReferenceEquals(instance, null))
                 {
                     instance = FindOrCreateInstance();
-                    SingletonBehaviour<T>._instance = instance;
+                    _instance = instance;
                 }
 
                 return instance;
