@@ -10,18 +10,18 @@ namespace WelneLio
         /// Passes only the first value in each Unity frame and drops the rest of that frame. Each
         /// subscriber keeps its own last frame.
         /// </summary>
-        public static IObservable<T> ThrottleOnSameFrame<T>(this IObservable<T> x)
+        public static IObservable<T> ThrottleOnSameFrame<T>(this IObservable<T> source)
         {
-            return Observable.Create<T>(y =>
+            return Observable.Create<T>(observer =>
             {
                 int lastInvokeFrame = int.MinValue;
 
-                return x.Subscribe(arg =>
+                return source.Subscribe(arg =>
                 {
                     int frame = Time.frameCount;
                     if (frame != lastInvokeFrame)
                     {
-                        y.OnNext(arg);
+                        observer.OnNext(arg);
                         lastInvokeFrame = frame;
                     }
                 });

@@ -23,14 +23,14 @@ namespace WelneLio.Audio.Unity
 
         protected override ChannelAndTask PlayChannel(AudioData data, TimeSpan wait, CancellationToken ct)
         {
-            var c = _audioEngine.AudioChannels.GetBlankChannel(PlayList.Category);
-            return new ChannelAndTask(c, c.Play(data, wait, ct));
+            var channel = _audioEngine.AudioChannels.GetBlankChannel(PlayList.Category);
+            return new ChannelAndTask(channel, channel.Play(data, wait, ct));
         }
 
         /// <summary>
         /// The track's name serves as the resource key for loading.
         /// </summary>
-        Task<AudioClip> LoadAudioClip(ITrack info) => _audioEngine.ResourceProvider.LoadAsync<AudioClip>(info.Name);
+        Task<AudioClip> LoadAudioClip(ITrack track) => _audioEngine.ResourceProvider.LoadAsync<AudioClip>(track.Name);
 
     }
 }
