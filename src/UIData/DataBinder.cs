@@ -169,10 +169,10 @@ namespace UIData
             _begin?.Invoke();
             for (int i = 0; i < itemCount; i++)
             {
-                var item = e.NewItems[i];
+                var item = (Item)e.NewItems[i];
                 var index = i + startIndex;
-                var container = _create((Item)item, index);
-                Insert((Item)item, container, index);
+                var container = _create(item, index);
+                Insert(item, container, index);
             }
             _end?.Invoke();
         }
@@ -199,10 +199,9 @@ namespace UIData
             _update(default(Item), item, index, null, container);
             _itemsHolder.Insert(container, index);
 
-            var disposable = SubscribePropertyChanged(item, container);
             // Inserted at the same index as the container, so disposers stay aligned with the
             // holder.
-            _disposers.Insert(index, disposable);
+            _disposers.Insert(index, SubscribePropertyChanged(item, container));
         }
 
         Action SubscribePropertyChanged(Item item, ItemContainer container)
@@ -214,8 +213,8 @@ namespace UIData
                 Action disposer = null;
                 PropertyChangedEventHandler handler = (sender, arg) =>
                 {
-                    var i = (Item)sender;
-                    _update(i, i, _disposers.IndexOf(disposer), arg.PropertyName, container);
+                    var changedItem = (Item)sender;
+                    _update(changedItem, changedItem, _disposers.IndexOf(disposer), arg.PropertyName, container);
                 };
                 publisher.PropertyChanged += handler;
                 return disposer = () => publisher.PropertyChanged -= handler;
@@ -229,7 +228,7 @@ namespace UIData
             var container = _itemsHolder[index];
             // The container is disposed before it leaves the holder, and its item's
             // PropertyChanged subscription is dropped after.
-            if (container is IDisposable i) i.Dispose();
+            if (container is IDisposable disposable) disposable.Dispose();
 
             _itemsHolder.RemoveAt(index);
 
@@ -255,8 +254,7 @@ namespace UIData
                 {
                     _disposers[index]?.Invoke();
 
-                    var disposer = SubscribePropertyChanged((Item)newItem, container);
-                    _disposers[index] = disposer;
+                    _disposers[index] = SubscribePropertyChanged((Item)newItem, container);
                 }
             }
             _end?.Invoke();
