@@ -9,7 +9,7 @@ namespace WelneLio.Input.Unity
     /// </summary>
     public class GamePadButtonHandler : IUpdatable, IDisposable
     {
-        private readonly string buttonName;
+        private readonly string _buttonName;
         /// <summary>
         /// Emits a value-less notification each time the button press is accepted.
         /// </summary>
@@ -21,7 +21,7 @@ namespace WelneLio.Input.Unity
 
         public GamePadButtonHandler(string buttonName, Func<bool> accepts)
         {
-            this.buttonName = buttonName;
+            _buttonName = buttonName;
             _accepts = accepts;
         }
 
@@ -32,7 +32,7 @@ namespace WelneLio.Input.Unity
         {
             // GetButtonDown is true only in the frame the press starts, so holding the button
             // notifies once.
-            if (UnityEngine.Input.GetButtonDown(buttonName))
+            if (UnityEngine.Input.GetButtonDown(_buttonName))
             {
                 // Skips the accepts check when nobody is subscribed.
                 if (!_buttonDown.HasObservers) return;
